@@ -492,7 +492,7 @@ namespace CyleVel.Shared
     {
       if (upper == null || lower == null || end == null || weight <= 0f) return;
 
-      var keepUpper = upper.rotation, keepLower = lower.rotation;
+      Quaternion keepUpper = upper.rotation, keepLower = lower.rotation;
       Vector3 shoulder = upper.position;
       float d1 = Vector3.Distance(upper.position, lower.position);
       float d2 = Vector3.Distance(lower.position, end.position);
