@@ -70,8 +70,10 @@ public class Player : Humanoid
         m_staminaRegenTimer = m_staminaRegenDelay;
     }
 
+    /// <summary>Only the owner's copy of a player moves it.</summary>
     protected virtual void Update()
     {
+        if (m_nview != null && m_nview.IsValid() && !m_nview.IsOwner()) return;
         float dt = Time.deltaTime;
         if (m_staminaRegenTimer > 0f) m_staminaRegenTimer -= dt;
         else m_stamina = Mathf.Min(m_maxStamina, m_stamina + m_staminaRegen * dt);

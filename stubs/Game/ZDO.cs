@@ -81,9 +81,12 @@ public class ZDOMan
     /// <summary>This process's id: the owner id of what it owns and the sender of its calls.</summary>
     public static long GetSessionID() => s_sessionID;
 
-    public ZDO CreateNewZDO(Vector3 position, string prefab)
+    public ZDO CreateNewZDO(Vector3 position, string prefab) => CreateNewZDO(s_sessionID, position, prefab);
+
+    /// <summary>A ZDO made and owned by the given peer (this process's own when it is GetSessionID()).</summary>
+    public ZDO CreateNewZDO(long userID, Vector3 position, string prefab)
     {
-        var zdo = new ZDO(new ZDOID(s_sessionID, m_nextUid++), prefab, position, s_sessionID);
+        var zdo = new ZDO(new ZDOID(userID, m_nextUid++), prefab, position, userID);
         m_objectsByID[zdo.m_uid] = zdo;
         return zdo;
     }

@@ -40,13 +40,13 @@ namespace Host
             }
         }
 
-        /// <summary>The hammer's piece (the mountain bike unless named) placed 3 m in front of the player.</summary>
+        /// <summary>The hammer's piece (the mountain bike unless named) placed 2 m in front of the player.</summary>
         private static void Build(string name)
         {
             var prefab = Hammer().FirstOrDefault(p => p.name == (name ?? "dh_bike"));
             var piece = prefab != null ? prefab.GetComponent<Piece>() : null;
             if (piece == null || !piece.m_enabled) { Console.WriteLine("the hammer offers no " + (name ?? "dh_bike") + " here"); return; }
-            Vector3 at = Me.transform.position + Me.transform.forward * 3f;
+            Vector3 at = Me.transform.position + Me.transform.forward * 2f;
             at.y = Ground(at);
             var made = Object.Instantiate(prefab, at, Quaternion.Euler(0f, Me.transform.eulerAngles.y, 0f));
             Console.WriteLine("built " + L(piece.m_name) + " at " + V(made.transform.position) + ": " + Cost(piece));
@@ -80,8 +80,7 @@ namespace Host
             var go = Looked(part);
             if (go == null) return;
             Me.Interact(go, false, false);
-            Console.WriteLine("used " + go.name + "; attached " + Me.IsAttached().ToString().ToLowerInvariant()
-                + ", controlling " + (Me.GetDoodadController() != null).ToString().ToLowerInvariant());
+            Console.WriteLine("used " + go.name + "; attached " + B(Me.IsAttached()) + ", controlling " + B(Me.GetDoodadController() != null));
         }
 
         private static void GetOff()
@@ -134,7 +133,7 @@ namespace Host
             Console.WriteLine(string.Format(Inv, "{0} at {1} heading {2:0}°, speed {3:0.0} m/s, up {4:0.00}, {5:0.0} m from you",
                 v.name, V(v.position), v.eulerAngles.y, Vector3.Dot(body.linearVelocity, v.forward), v.up.y,
                 Vector3.Distance(v.position, Me.transform.position)));
-            var parts = v.GetComponentsInChildren<Transform>().ToDictionary(t => t.name, t => t, StringComparer.Ordinal, true);
+            var parts = v.GetComponentsInChildren<Transform>().GroupBy(t => t.name).ToDictionary(g => g.Key, g => g.First());
             var turned = new[] { ("lean", 2), ("handlebars", 1), ("cranks", 0), ("kickstand", 0), ("spin", 0) }
                 .Where(p => parts.ContainsKey(p.Item1))
                 .Select(p => string.Format(Inv, "{0} {1:0}°", p.Item1, Signed(parts[p.Item1].localEulerAngles[p.Item2])));
@@ -148,10 +147,12 @@ namespace Host
                 .Select(r => { r.GetPropertyBlock(block); return Hex(block.isEmpty && r.sharedMaterial != null ? r.sharedMaterial.color : block.GetColor("_Color")); })
                 .GroupBy(c => c).Select(g => g.Key + " on " + g.Count() + " parts")));
             Console.WriteLine("sounds: " + string.Join(", ", v.GetComponentsInChildren<AudioSource>().Where(s => s.isPlaying)
-                .Select(s => string.Format(Inv, "{0} volume {1:0.00} pitch {2:0.00}", s.name, s.volume, s.pitch))));
+                .Select(s => string.Format(Inv, "{0} volume {1:0.00} pitch {2:0.00}", s.clip != null ? s.clip.name : s.name, s.volume, s.pitch))));
             Console.WriteLine("dust: " + string.Join(", ", v.GetComponentsInChildren<ParticleSystem>()
                 .Select(p => string.Format(Inv, "{0} {1} particles, rate {2:0.0}", p.name, p.particleCount, p.emission.rateOverTime.constant))));
         }
+
+        private static string B(bool b) => b ? "true" : "false";
 
         private static string Hex(Color c) =>
             "#" + string.Concat(new[] { c.r, c.g, c.b }.Select(x => Mathf.RoundToInt(Mathf.Clamp01(x) * 255f).ToString("X2")));
@@ -161,7 +162,7 @@ namespace Host
             var c = Me.GetDoodadController();
             Console.WriteLine(string.Format(Inv, "player at {0} heading {1:0}°, stamina {2:0.0}/{3:0}, attached {4}, controlling {5}, encumbered {6}",
                 V(Me.transform.position), Me.transform.eulerAngles.y, Me.GetStamina(), Me.m_maxStamina,
-                Me.IsAttached(), c != null ? c.GetControlledComponent().name : "nothing", Me.IsEncumbered()).ToLowerInvariant());
+                B(Me.IsAttached()), c != null ? c.GetControlledComponent().name : "nothing", B(Me.IsEncumbered())));
         }
 
         private static void Creatures()
@@ -221,6 +222,26 @@ namespace Host
             Console.WriteLine("flipped " + v.name + ", up " + v.up.y.ToString("0.00", Inv));
         }
 
+        /// <summary>Another peer's player on the seat of the nearest vehicle, as the vehicle's synced data would say.</summary>
+        private static void Stranger(bool on)
+        {
+            if (_stranger != null) ZNetScene.instance.Destroy(_stranger);
+            _stranger = null;
+            var v = Vehicle();
+            if (!on || v == null) { Console.WriteLine(on ? "no vehicle near you" : "stranger gone"); return; }
+            var seat = v.GetComponentsInChildren<Transform>().FirstOrDefault(t => t.name == "seat") ?? v;
+            long uid = ZDOMan.GetSessionID() == 7 ? 8 : 7;
+            ZNetView.m_initZDO = ZDOMan.instance.CreateNewZDO(uid, seat.position, "Player");
+            _stranger = new GameObject("Stranger") { layer = LayerMask.NameToLayer("character") };
+            _stranger.AddComponent<ZNetView>();
+            ZNetView.m_initZDO = null;
+            _stranger.AddComponent<Rigidbody>().isKinematic = true;
+            _stranger.AddComponent<Player>().m_name = "Stranger";
+            var nview = v.GetComponent<ZNetView>();
+            nview.GetZDO().Set(nview.GetPrefabName() + "_user", uid);
+            Console.WriteLine("a stranger sits on " + v.name);
+        }
+
         /// <summary>A creature 6 m ahead of the player: a monster, or a tamed animal.</summary>
         private static void Creature(bool tamed)
         {
@@ -229,6 +250,7 @@ namespace Host
             var go = new GameObject(tamed ? "Boar" : "Greyling") { layer = LayerMask.NameToLayer("character") };
             go.transform.position = at;
             go.AddComponent<ZNetView>();
+            go.AddComponent<Rigidbody>().isKinematic = true;
             var body = go.AddComponent<CapsuleCollider>();
             body.center = new Vector3(0f, 0.6f, 0f);
             body.height = 1.2f;

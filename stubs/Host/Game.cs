@@ -23,7 +23,7 @@ namespace Host
         private static GameObject _manager;
         private static Vector3 _move;
         private static bool _run, _block;
-        private static GameObject _ward, _water;
+        private static GameObject _ward, _water, _stranger;
 
         public static bool Quitting { get; private set; }
         public static Player Me => Player.m_localPlayer;
@@ -71,7 +71,7 @@ namespace Host
             EngineLoop.Reset();
             Chainloader.PluginInfos.Clear();
             MessageHud.Shown.Clear();
-            _manager = _ward = _water = null;
+            _manager = _ward = _water = _stranger = null;
         }
 
         private static int Port(string[] args, string flag)
@@ -132,6 +132,7 @@ namespace Host
                 case "encumbered": Me.m_encumbered = arg != "off"; Console.WriteLine("encumbered " + (Me.m_encumbered ? "on" : "off")); break;
                 case "ward": Ward(arg != "off"); break;
                 case "flip": Flip(); break;
+                case "stranger": Stranger(arg != "off"); break;
                 case "enemy": Creature(false); break;
                 case "tamed": Creature(true); break;
                 case "disable": Disable(); break;
@@ -148,7 +149,7 @@ namespace Host
         private const string Help =
             "wait S | hold KEYS S (w a s d shift block, joined by +) | move X Z | build [prefab] | pieces | hover [part] | " +
             "use [part] | getoff | remove | hud | see | me | creatures | set SECTION.KEY VALUE | night | day | " +
-            "water LEVEL|off | encumbered on|off | ward on|off | flip | enemy | tamed | disable | enable | reload | quit; " +
+            "water LEVEL|off | encumbered on|off | ward on|off | flip | stranger on|off | enemy | tamed | disable | enable | reload | quit; " +
             "any other line goes to Claude Tools";
 
         private static float F(string s) => float.Parse(s, Inv);

@@ -152,6 +152,7 @@ namespace Host
             go.SetActive(false);
             go.AddComponent<ZNetView>();
             go.AddComponent<ZSyncAnimation>();
+            go.AddComponent<Rigidbody>().isKinematic = true; // moved by the player's own code, as a character's body
             var body = go.AddComponent<CapsuleCollider>();
             body.center = new Vector3(0f, 0.9f, 0f);
             body.height = 1.8f;
@@ -173,11 +174,44 @@ namespace Host
                     float.Parse(f[4], System.Globalization.CultureInfo.InvariantCulture));
                 bones[f[0]] = bone;
             }
+            visual.AddComponent<RigAnimation>().Take(bones.Values);
             var player = go.AddComponent<global::Player>();
             player.m_name = "Rider";
             go.SetActive(true);
             player.SetLocalPlayer();
             return player;
+        }
+    }
+
+    /// <summary>The game's animation of the player, as plain as it gets: as an animator does, it writes the rig
+    /// every frame, standing, or seated at chair height (thighs forward, shins down) while an attach bool is on.</summary>
+    internal sealed class RigAnimation : MonoBehaviour
+    {
+        private Transform[] _bones;
+        private Vector3[] _pos;
+        private Quaternion[] _rot;
+        private Animator _animator;
+
+        internal void Take(IEnumerable<Transform> bones)
+        {
+            _bones = System.Linq.Enumerable.ToArray(bones);
+            _pos = System.Array.ConvertAll(_bones, b => b.localPosition);
+            _rot = System.Array.ConvertAll(_bones, b => b.localRotation);
+            _animator = GetComponent<Animator>();
+        }
+
+        private void Update()
+        {
+            bool seated = false;
+            foreach (var p in _animator.parameters)
+                seated |= p.type == AnimatorControllerParameterType.Bool && p.name.StartsWith("attach") && _animator.GetBool(p.name);
+            for (int i = 0; i < _bones.Length; i++)
+            {
+                var b = _bones[i];
+                b.localPosition = seated && b.name == "Hips" ? new Vector3(0f, 0.45f, 0f) : _pos[i];
+                b.localRotation = !seated ? _rot[i] : b.name.EndsWith("UpLeg") ? Quaternion.Euler(-90f, 0f, 0f)
+                    : b.name.EndsWith("Leg") ? Quaternion.Euler(90f, 0f, 0f) : _rot[i];
+            }
         }
     }
 }
