@@ -48,21 +48,16 @@ namespace UnityEngine
         public static T Instantiate<T>(T original) where T : Object => (T)Clone(original, null, false);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Clone(original, parent, false);
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)Clone(original, parent, worldPositionStays);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
-        {
-            var copy = (T)Clone(original, null, false);
-            var t = copy is GameObject g ? g.transform : (copy as Component)?.transform;
-            if (t != null) t.SetPositionAndRotation(position, rotation);
-            return copy;
-        }
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
+            (T)Clone(original, null, false, t => t.SetPositionAndRotation(position, rotation));
         public static T[] FindObjectsOfType<T>() where T : Object =>
             Live.OfType<T>().Where(o => !(o is Component c) || c.gameObject.activeInHierarchy).ToArray();
         public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
 
-        private static Object Clone(Object original, Transform parent, bool worldStays)
+        private static Object Clone(Object original, Transform parent, bool worldStays, Action<Transform> place = null)
         {
-            if (original is GameObject go) return GameObject.CloneTree(go, parent, worldStays);
-            if (original is Component c) return GameObject.CloneTree(c.gameObject, parent, worldStays).GetComponent(c.GetType());
+            if (original is GameObject go) return GameObject.CloneTree(go, parent, worldStays, place);
+            if (original is Component c) return GameObject.CloneTree(c.gameObject, parent, worldStays, place).GetComponent(c.GetType());
             var copy = (Object)original.MemberwiseClone();
             copy.Destroyed = copy.DestroyPending = copy.Persistent = false;
             Live.Add(copy);
@@ -237,14 +232,19 @@ namespace UnityEngine
         }
 
         /// <summary>Copies a whole hierarchy with its components; references inside the copy point at the copies.</summary>
-        internal static GameObject CloneTree(GameObject original, Transform parent, bool worldStays)
+        internal static GameObject CloneTree(GameObject original, Transform parent, bool worldStays, Action<Transform> place)
         {
             var map = new Dictionary<Object, Object>();
             var root = CopyObjects(original, map);
             foreach (var pair in map.ToArray())
                 if (pair.Key is Component src) ((Component)pair.Value).CopyFrom(src, map);
             root.name = original.name + "(Clone)";
+            // Placed before it wakes, so its Awake sees where it stands.
+            bool active = root._active;
+            root._active = false;
             root.transform.SetParent(parent, worldStays);
+            place?.Invoke(root.transform);
+            root._active = active;
             if (root.activeInHierarchy) Wake(root);
             return root;
         }
@@ -575,15 +575,14 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Destroys every object, persistent ones too, and sets the clock back: a fresh start for a test.</summary>
+        /// <summary>Destroys every object, persistent ones too: a fresh start for a test.</summary>
         public static void Reset()
         {
             foreach (var go in Object.Live.OfType<GameObject>().Where(g => g.transform.parent == null).ToList())
                 Object.DestroyImmediate(go);
             Object.Live.Clear();
             Behaviours.Clear(); Pending.Clear(); Coroutines.Clear();
-            Time.time = Time.unscaledTime = Time.fixedTime = Time.deltaTime = 0f;
-            Time.frameCount = 0;
+            // The clock runs on, as it does for a process that leaves one world and starts another.
             _fixedDue = 0f;
         }
     }

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
 using BepInEx;
-using HarmonyLib;
 using Newtonsoft.Json;
 using UnityEngine;
 
@@ -14,9 +13,8 @@ namespace CyleVel.Shared
     internal static class Translations
     {
         private static Dictionary<string, string> _words = new Dictionary<string, string>();
-        /// <summary>The Localization the words were last added to.</summary>
-        private static Localization _added;
 
+        /// <summary>Localization.instance is made on first use, so it is there even before a world.</summary>
         internal static void Load(BaseUnityPlugin plugin)
         {
             using (var stream = plugin.GetType().Assembly.GetManifestResourceStream("English.json"))
@@ -26,7 +24,7 @@ namespace CyleVel.Shared
                     _words = JsonConvert.DeserializeObject<Dictionary<string, string>>(reader.ReadToEnd())
                              ?? new Dictionary<string, string>();
             }
-            Add(Localization.instance);
+            foreach (var kv in _words) Localization.instance.AddWord(kv.Key, kv.Value);
         }
 
         /// <summary>The text of key (without $), or key itself when there is none.</summary>
@@ -37,26 +35,8 @@ namespace CyleVel.Shared
 
         internal static void Unload()
         {
-            if (_added != null)
-                foreach (var key in _words.Keys) _added.RemoveWord(key);
-            _added = null;
+            foreach (var key in _words.Keys) Localization.instance.RemoveWord(key);
             _words = new Dictionary<string, string>();
-        }
-
-        /// <summary>Gives the words to loc once; a Localization made later gets them too.</summary>
-        private static void Add(Localization loc)
-        {
-            if (loc == null || loc == _added || _words.Count == 0) return;
-            foreach (var kv in _words) loc.AddWord(kv.Key, kv.Value);
-            _added = loc;
-        }
-
-        /// <summary>The words reach a Localization that came after Load before it first
-        /// localizes anything.</summary>
-        [HarmonyPatch(typeof(Localization), nameof(Localization.Localize), typeof(string))]
-        private static class Localization_Localize
-        {
-            private static void Prefix(Localization __instance) => Add(__instance);
         }
     }
 }

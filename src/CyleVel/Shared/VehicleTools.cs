@@ -80,6 +80,8 @@ namespace CyleVel.Shared
             catch (Exception)
             {
             }
+            // Forgotten, so the next Update registers the command again with the same Claude Tools.
+            _claudeTools = null;
         }
 
         /// <summary>
