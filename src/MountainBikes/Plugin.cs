@@ -215,6 +215,8 @@ namespace MountainBikes
             VehicleTools.Unregister();
             _harmony?.UnpatchSelf();
             VehicleHud.Destroy();
+            // Off the bike first, so its seat is released before Unregister takes the bike away.
+            if (GroundVehicle.Riding(Player.m_localPlayer) != null) Player.m_localPlayer.StopDoodadControl();
             Things.Unregister();
             Synced?.Dispose();
             Translations.Unload();

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using BepInEx.Configuration;
 using BepInEx.Logging;
+using HarmonyLib;
 using Newtonsoft.Json;
 using UnityEngine;
 
@@ -19,6 +20,7 @@ namespace CyleVel.Shared
         internal enum ServerMod { Local, Waiting, Synced, Missing }
 
         private const float Wait = 5f;
+        private static readonly List<ServerSettings> Live = new List<ServerSettings>();
         private readonly string _rpc;
         private readonly ConfigFile _config;
         private readonly ManualLogSource _log;
@@ -38,12 +40,13 @@ namespace CyleVel.Shared
             _rpc = guid + ".ServerSettings";
             _config = config;
             _log = log;
+            _config.SettingChanged += Changed;
+            Live.Add(this);
         }
 
         internal ConfigEntry<T> Add<T>(ConfigEntry<T> entry)
         {
             _entries.Add(entry);
-            entry.SettingChanged += Changed;
             return entry;
         }
 
@@ -77,7 +80,8 @@ namespace CyleVel.Shared
 
         public void Dispose()
         {
-            foreach (var e in _entries) { }
+            _config.SettingChanged -= Changed;
+            Live.Remove(this);
             Listen(null);
             Restore();
         }
@@ -100,9 +104,9 @@ namespace CyleVel.Shared
             _routed.InvokeRoutedRPC(peer, _rpc, JsonConvert.SerializeObject(values));
         }
 
-        private void Changed(object sender, EventArgs e)
+        private void Changed(object sender, SettingChangedEventArgs e)
         {
-            if (!_applying) SendTo(ZRoutedRpc.Everybody);
+            if (!_applying && _entries.Contains(e.ChangedSetting)) SendTo(ZRoutedRpc.Everybody);
         }
 
         private void Received(long sender, string data)
@@ -148,6 +152,23 @@ namespace CyleVel.Shared
             Server = state;
             Offer();
             ServerChanged?.Invoke();
+        }
+
+        /// <summary>While the server's values stand in, the file is written with the client's own.</summary>
+        [HarmonyPatch(typeof(ConfigFile), nameof(ConfigFile.Save))]
+        private static class ConfigFile_Save
+        {
+            private static void Prefix(ConfigFile __instance, out Dictionary<ConfigEntryBase, string> __state)
+            {
+                var synced = Live.FirstOrDefault(x => x._config == __instance && x._own != null);
+                __state = synced?._entries.ToDictionary(e => e, e => e.GetSerializedValue());
+                synced?.Apply(synced._own);
+            }
+
+            private static void Postfix(ConfigFile __instance, Dictionary<ConfigEntryBase, string> __state)
+            {
+                if (__state != null) Live.First(x => x._config == __instance).Apply(__state);
+            }
         }
 
         private void Offer()
