@@ -28,7 +28,6 @@ namespace UnityEngine
         public bool GetBool(string name) => _values.TryGetValue(name, out var v) && (bool)v;
         public void SetFloat(string name, float value) => _values[name] = value;
         public float GetFloat(string name) => _values.TryGetValue(name, out var v) ? (float)v : 0f;
-        public void SetTrigger(string name) => _values[name] = true;
         internal override void CopyFrom(Component src, Dictionary<Object, Object> map)
         {
             base.CopyFrom(src, map);

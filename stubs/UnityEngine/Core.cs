@@ -52,7 +52,6 @@ namespace UnityEngine
             (T)Clone(original, null, false, t => t.SetPositionAndRotation(position, rotation));
         public static T[] FindObjectsOfType<T>() where T : Object =>
             Live.OfType<T>().Where(o => !(o is Component c) || c.gameObject.activeInHierarchy).ToArray();
-        public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
 
         private static Object Clone(Object original, Transform parent, bool worldStays, Action<Transform> place = null)
         {
@@ -102,7 +101,6 @@ namespace UnityEngine
         public string tag { get; set; } = "Untagged";
         public bool activeSelf => _active;
         public bool activeInHierarchy => _active && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
-        public bool CompareTag(string t) => tag == t;
 
         public void SetActive(bool value)
         {
@@ -157,7 +155,6 @@ namespace UnityEngine
 
         public Component GetComponent(Type type) => Components.FirstOrDefault(c => !c.Destroyed && type.IsInstanceOfType(c));
         public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
-        public bool TryGetComponent<T>(out T c) { c = GetComponent<T>(); return c != null; }
         public T[] GetComponents<T>() => Components.Where(c => !c.Destroyed && c is T).Cast<T>().ToArray();
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
         public T GetComponentInChildren<T>(bool includeInactive) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
@@ -185,16 +182,7 @@ namespace UnityEngine
             }
             return default(T);
         }
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
-        {
-            var list = new List<T>();
-            for (var t = transform; t != null; t = t.parent)
-                if (includeInactive || t.gameObject.activeInHierarchy) list.AddRange(t.gameObject.GetComponents<T>());
-            return list.ToArray();
-        }
 
-        public static GameObject Find(string name) =>
-            Live.OfType<GameObject>().FirstOrDefault(g => !g.Destroyed && g.activeInHierarchy && g.name == name);
 
         public static GameObject CreatePrimitive(PrimitiveType type)
         {
@@ -284,13 +272,10 @@ namespace UnityEngine
         internal virtual void OnAdded() { }
         public Component GetComponent(Type t) => Owner.GetComponent(t);
         public T GetComponent<T>() => Owner.GetComponent<T>();
-        public bool TryGetComponent<T>(out T c) => Owner.TryGetComponent(out c);
         public T[] GetComponents<T>() => Owner.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => Owner.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => Owner.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>(bool includeInactive = false) => Owner.GetComponentInParent<T>(includeInactive);
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) => Owner.GetComponentsInParent<T>(includeInactive);
-        public bool CompareTag(string t) => Owner.tag == t;
 
         internal override void DestroyNow()
         {
@@ -393,12 +378,8 @@ namespace UnityEngine
             catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
         }
         internal bool Has(string name) => Find(GetType(), name) != null;
-        public Coroutine StartCoroutine(IEnumerator routine) { EngineLoop.Coroutines.Add((this, routine)); return new Coroutine(); }
-        public void StopAllCoroutines() => EngineLoop.Coroutines.RemoveAll(c => c.Item1 == this);
-        public void Invoke(string method, float time) => Message(method);
     }
 
-    public class Coroutine { }
 
     public class Transform : Component, IEnumerable
     {
@@ -422,8 +403,6 @@ namespace UnityEngine
         public int childCount => Children.Count;
         public Transform GetChild(int i) => Children[i];
         public IEnumerator GetEnumerator() => Children.ToList().GetEnumerator();
-        public int GetSiblingIndex() => _parent == null ? 0 : _parent.Children.IndexOf(this);
-        public void SetAsLastSibling() { if (_parent != null) { _parent.Children.Remove(this); _parent.Children.Add(this); } }
         public void SetParent(Transform p) => SetParent(p, true);
         public void SetParent(Transform p, bool worldPositionStays)
         {
@@ -474,7 +453,6 @@ namespace UnityEngine
         public Vector3 right { get => rotation * Vector3.right; set => rotation = Quaternion.FromToRotation(Vector3.right, value); }
 
         public void SetPositionAndRotation(Vector3 p, Quaternion r) { position = p; rotation = r; }
-        public void SetLocalPositionAndRotation(Vector3 p, Quaternion r) { localPosition = p; localRotation = r; }
         public Vector3 TransformPoint(Vector3 p)
         {
             var local = localPosition + localRotation * Vector3.Scale(localScale, p);
@@ -488,13 +466,8 @@ namespace UnityEngine
         }
         public Vector3 TransformDirection(Vector3 d) => rotation * d;
         public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
-        public Vector3 TransformVector(Vector3 v) => TransformPoint(v) - TransformPoint(Vector3.zero);
-        public void Translate(Vector3 d) => position += rotation * d;
-        public void Rotate(Vector3 euler) => localRotation = localRotation * Quaternion.Euler(euler);
-        public void Rotate(Vector3 axis, float angle) => localRotation = localRotation * Quaternion.AngleAxis(angle, axis);
         public void LookAt(Vector3 target) => rotation = Quaternion.LookRotation(target - position);
         public void LookAt(Transform target) => LookAt(target.position);
-        public bool IsChildOf(Transform p) { for (var t = this; t != null; t = t._parent) if (t == p) return true; return false; }
 
         internal override void CopyFrom(Component src, Dictionary<Object, Object> map) { }
     }
@@ -507,9 +480,7 @@ namespace UnityEngine
         public static float unscaledDeltaTime { get; internal set; }
         public static float fixedTime { get; internal set; }
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; internal set; }
-        public static float realtimeSinceStartup => unscaledTime;
     }
 
     /// <summary>
@@ -520,13 +491,12 @@ namespace UnityEngine
     {
         internal static readonly List<MonoBehaviour> Behaviours = new List<MonoBehaviour>();
         internal static readonly List<Object> Pending = new List<Object>();
-        internal static readonly List<(MonoBehaviour, IEnumerator)> Coroutines = new List<(MonoBehaviour, IEnumerator)>();
         private static float _fixedDue;
 
         public static void Frame(float dt)
         {
             Time.frameCount++;
-            Time.deltaTime = dt * Time.timeScale;
+            Time.deltaTime = dt;
             Time.unscaledDeltaTime = dt;
             Time.unscaledTime += dt;
             Time.time += Time.deltaTime;
@@ -542,8 +512,6 @@ namespace UnityEngine
             }
             Time.time = now; Time.deltaTime = step;
             Each("Update");
-            foreach (var c in Coroutines.ToArray())
-                if (c.Item1 == null || !c.Item2.MoveNext()) Coroutines.Remove(c);
             Each("LateUpdate");
             ParticleSystem.StepAll(Time.deltaTime);
             EndOfFrame();
@@ -581,7 +549,7 @@ namespace UnityEngine
             foreach (var go in Object.Live.OfType<GameObject>().Where(g => g.transform.parent == null).ToList())
                 Object.DestroyImmediate(go);
             Object.Live.Clear();
-            Behaviours.Clear(); Pending.Clear(); Coroutines.Clear();
+            Behaviours.Clear(); Pending.Clear();
             // The clock runs on, as it does for a process that leaves one world and starts another.
             _fixedDue = 0f;
         }
@@ -590,11 +558,9 @@ namespace UnityEngine
     public static class Random
     {
         private static System.Random _rng = new System.Random(1);
-        public static void InitState(int seed) => _rng = new System.Random(seed);
         public static float value => (float)_rng.NextDouble();
         public static int Range(int min, int max) => max <= min ? min : _rng.Next(min, max);
         public static float Range(float min, float max) => min + (float)_rng.NextDouble() * (max - min);
-        public static Vector3 insideUnitSphere => new Vector3(Range(-1f, 1f), Range(-1f, 1f), Range(-1f, 1f)).normalized * value;
     }
 
     public static class Debug
@@ -608,7 +574,6 @@ namespace UnityEngine
     public static class Resources
     {
         public static T[] FindObjectsOfTypeAll<T>() where T : Object => Object.Live.OfType<T>().Where(o => !o.Destroyed).ToArray();
-        public static T Load<T>(string path) where T : Object => FindObjectsOfTypeAll<T>().FirstOrDefault(o => o.name == path);
     }
 
     public static class SystemInfo

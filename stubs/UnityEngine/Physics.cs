@@ -9,7 +9,6 @@ namespace UnityEngine
 {
     public enum ForceMode { Force = 0, Impulse = 1, VelocityChange = 2, Acceleration = 5 }
     public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
-    public enum RigidbodyInterpolation { None, Interpolate, Extrapolate }
 
     public class Rigidbody : Component
     {
@@ -25,7 +24,6 @@ namespace UnityEngine
         public bool useGravity = true;
         public bool detectCollisions = true;
         public float maxAngularVelocity = 50f;
-        public RigidbodyInterpolation interpolation;
         internal override void OnAdded() => All.Add(this);
         public Vector3 velocity { get => linearVelocity; set => linearVelocity = value; }
         public Vector3 centerOfMass { get => _com ?? Vector3.zero; set => _com = value; }
@@ -33,9 +31,6 @@ namespace UnityEngine
         public Vector3 inertiaTensor { get => _inertia ?? Vector3.one * (mass * 0.25f); set => _inertia = value; }
         public Vector3 position { get => transform.position; set => transform.position = value; }
         public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
-        public void MovePosition(Vector3 p) => position = p;
-        public void MoveRotation(Quaternion r) => rotation = r;
-        public void WakeUp() { }
         public Vector3 GetPointVelocity(Vector3 p) => linearVelocity + Vector3.Cross(angularVelocity, p - worldCenterOfMass);
 
         public void AddForce(Vector3 f, ForceMode mode = ForceMode.Force)
@@ -136,12 +131,6 @@ namespace UnityEngine
                 return b;
             }
         }
-        public Vector3 ClosestPoint(Vector3 p)
-        {
-            var r = transform.rotation; var e = HalfExtents;
-            var local = Quaternion.Inverse(r) * (p - WorldCenter);
-            return WorldCenter + r * new Vector3(Mathf.Clamp(local.x, -e.x, e.x), Mathf.Clamp(local.y, -e.y, e.y), Mathf.Clamp(local.z, -e.z, e.z));
-        }
     }
 
     public class BoxCollider : Collider
@@ -191,12 +180,6 @@ namespace UnityEngine
         public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
     }
 
-    public struct Ray
-    {
-        public Vector3 origin, direction;
-        public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; this.direction = direction.normalized; }
-    }
-
     public static class Physics
     {
         public const int DefaultRaycastLayers = ~(1 << 2);
@@ -220,8 +203,6 @@ namespace UnityEngine
             Cast(origin, 0f, direction, out hit, maxDistance, layerMask, q, null);
         public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) =>
             Cast(origin, 0f, direction, out _, maxDistance, layerMask, QueryTriggerInteraction.UseGlobal, null);
-        public static bool Raycast(Ray ray, out RaycastHit hit, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) =>
-            Cast(ray.origin, 0f, ray.direction, out hit, maxDistance, layerMask, QueryTriggerInteraction.UseGlobal, null);
         public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hit, float maxDistance = float.PositiveInfinity,
             int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
             Cast(origin, radius, direction, out hit, maxDistance, layerMask, q, null);
@@ -295,9 +276,6 @@ namespace UnityEngine
             }
             return n;
         }
-
-        public static Collider[] OverlapSphere(Vector3 p, float radius, int mask = ~0, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
-            Live(mask, q).Where(c => Vector3.Distance(c.ClosestPoint(p), p) <= radius).ToArray();
     }
 
     public struct LayerMask

@@ -23,7 +23,6 @@ namespace UnityEngine
         public bool receiveShadows { get; set; } = true;
         public void GetPropertyBlock(MaterialPropertyBlock block) { block.Values.Clear(); foreach (var kv in _block) block.Values[kv.Key] = kv.Value; }
         public void SetPropertyBlock(MaterialPropertyBlock block) { _block.Clear(); foreach (var kv in block.Values) _block[kv.Key] = kv.Value; }
-        public bool HasPropertyBlock() => _block.Count > 0;
         public virtual Bounds bounds
         {
             get
@@ -46,7 +45,6 @@ namespace UnityEngine
     }
 
     public class MeshRenderer : Renderer { }
-    public class SkinnedMeshRenderer : Renderer { public Mesh sharedMesh; }
     public class TrailRenderer : Renderer { }
     public class LineRenderer : Renderer { }
 
@@ -62,7 +60,6 @@ namespace UnityEngine
         public Vector3[] normals = new Vector3[0];
         public int[] triangles = new int[0];
         public Bounds bounds;
-        public int vertexCount => vertices.Length;
         public void SetVertices(List<Vector3> v) => vertices = v.ToArray();
         public void SetNormals(List<Vector3> n) => normals = n.ToArray();
         public void SetTriangles(List<int> t, int submesh) => triangles = t.ToArray();
@@ -136,8 +133,6 @@ namespace UnityEngine
         public void SetTexture(string name, Texture t) => _values[Shader.PropertyToID(name)] = t;
         public Texture GetTexture(string name) => _values.TryGetValue(Shader.PropertyToID(name), out var v) ? v as Texture : null;
         public void EnableKeyword(string k) => _keywords.Add(k);
-        public void DisableKeyword(string k) => _keywords.Remove(k);
-        public bool IsKeywordEnabled(string k) => _keywords.Contains(k);
     }
 
     public class MaterialPropertyBlock
@@ -175,7 +170,6 @@ namespace UnityEngine
         public Color backgroundColor;
         public int cullingMask = -1;
         public RenderTexture targetTexture;
-        public static Camera main => Object.FindObjectsOfType<Camera>().FirstOrDefault(c => c.enabled);
         /// <summary>Draws nothing: the target is only cleared to the background.</summary>
         public void Render()
         {
@@ -215,8 +209,6 @@ namespace UnityEngine
         public bool Reinitialize(int width, int height) { this.width = width; this.height = height; _pixels = new Color32[width * height]; return true; }
         public Color32[] GetPixels32() => (Color32[])_pixels.Clone();
         public void SetPixels32(Color32[] pixels) => _pixels = (Color32[])pixels.Clone();
-        public Color GetPixel(int x, int y) => _pixels[y * width + x];
-        public void SetPixel(int x, int y, Color c) => _pixels[y * width + x] = c;
         public void Apply() { }
         public void ReadPixels(Rect source, int destX, int destY)
         {
