@@ -1,4 +1,4 @@
-// Stand-in for the game's ObjectDB: the item prefabs by name.
+// Stand-in for the game's ObjectDB: the item prefabs.
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using UnityEngine;
@@ -7,14 +7,9 @@ public class ObjectDB : MonoBehaviour
 {
     public static ObjectDB instance;
     public List<GameObject> m_items = new List<GameObject>();
-    private readonly Dictionary<string, GameObject> m_itemByName = new Dictionary<string, GameObject>();
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    private void Awake()
-    {
-        instance = this;
-        UpdateRegisters();
-    }
+    private void Awake() => instance = this;
 
     private void OnDestroy()
     {
@@ -22,19 +17,5 @@ public class ObjectDB : MonoBehaviour
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public void CopyOtherDB(ObjectDB other)
-    {
-        m_items = new List<GameObject>(other.m_items);
-        UpdateRegisters();
-    }
-
-    private void UpdateRegisters()
-    {
-        m_itemByName.Clear();
-        foreach (var item in m_items)
-            if (item != null) m_itemByName[item.name] = item;
-    }
-
-    public GameObject GetItemPrefab(string name) =>
-        name != null && m_itemByName.TryGetValue(name, out var item) && item != null ? item : null;
+    public void CopyOtherDB(ObjectDB other) => m_items = new List<GameObject>(other.m_items);
 }

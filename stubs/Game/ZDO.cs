@@ -9,7 +9,6 @@ public readonly struct ZDOID : IEquatable<ZDOID>
     public long UserID { get; }
     public uint ID { get; }
     public ZDOID(long userID, uint id) { UserID = userID; ID = id; }
-    public bool IsNone() => UserID == 0 && ID == 0;
     public bool Equals(ZDOID other) => UserID == other.UserID && ID == other.ID;
     public override bool Equals(object obj) => obj is ZDOID o && Equals(o);
     public override int GetHashCode() => HashCode.Combine(UserID, ID);
@@ -38,14 +37,12 @@ public class ZDO
 
     public bool IsValid() => m_valid;
     public string GetPrefab() => m_prefab;
-    public void SetPrefab(string prefab) { m_prefab = prefab; DataRevision++; }
     public Vector3 GetPosition() => m_position;
     public void SetPosition(Vector3 pos) { if (pos != m_position) { m_position = pos; DataRevision++; } }
     public Quaternion GetRotation() => m_rotation;
     public void SetRotation(Quaternion rot) { if (rot != m_rotation) { m_rotation = rot; DataRevision++; } }
     public long GetOwner() => m_owner;
     public void SetOwner(long uid) { if (uid != m_owner) { m_owner = uid; DataRevision++; } }
-    public bool HasOwner() => m_owner != 0;
     public bool IsOwner() => m_owner == ZDOMan.GetSessionID();
     /// <summary>The names of the values set, for whoever copies a ZDO.</summary>
     public IEnumerable<KeyValuePair<string, object>> Values => m_values;
@@ -63,10 +60,7 @@ public class ZDO
     public long GetLong(string name, long defaultValue = 0L) => Get(name, defaultValue);
     public int GetInt(string name, int defaultValue = 0) => Get(name, defaultValue);
     public float GetFloat(string name, float defaultValue = 0f) => Get(name, defaultValue);
-    public string GetString(string name, string defaultValue = "") => Get(name, defaultValue);
     public bool GetBool(string name, bool defaultValue = false) => Get(name, defaultValue);
-    public Vector3 GetVec3(string name, Vector3 defaultValue) => Get(name, defaultValue);
-    public Quaternion GetQuaternion(string name, Quaternion defaultValue) => Get(name, defaultValue);
     public override string ToString() => m_prefab + " " + m_uid;
 }
 

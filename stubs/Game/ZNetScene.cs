@@ -31,7 +31,6 @@ public class ZNetScene : MonoBehaviour
     public void RemoveInstance(ZDO zdo) => m_instances.Remove(zdo);
     public ZNetView FindInstance(ZDO zdo) => m_instances.TryGetValue(zdo, out var view) && view != null ? view : null;
     /// <summary>Every live object with a ZDO.</summary>
-    public IEnumerable<ZNetView> Instances => m_instances.Values;
 
     /// <summary>Removes an object from the world on purpose: its ZDO goes too.</summary>
     public void Destroy(GameObject go)
