@@ -530,9 +530,9 @@ namespace CyleVel.Shared
             _run = run;
             _brake = block;
             // Only a non-owner sends. A change in throttle, steer or run goes out at most every
-            // 0.08 s, and unchanged input is sent again every 0.5 s. Brake is not part of the
-            // message.
-            if (_nview.IsValid() && !_nview.IsOwner() && (Time.time - _sentAt > 0.5f || (Time.time - _sentAt > 0.08f && (Mathf.Abs(_throttle - _sentThrottle) > 0.05f || Mathf.Abs(_steerIn - _sentSteer) > 0.05f || _run != _sentRun))))
+            // 0.08 s, and unchanged input is sent again every 0.2 s, within the 0.4 s after which
+            // the owner counts it released. Brake is not part of the message.
+            if (_nview.IsValid() && !_nview.IsOwner() && (Time.time - _sentAt > 0.2f || (Time.time - _sentAt > 0.08f && (Mathf.Abs(_throttle - _sentThrottle) > 0.05f || Mathf.Abs(_steerIn - _sentSteer) > 0.05f || _run != _sentRun))))
             {
                 _sentAt = Time.time;
                 _sentThrottle = _throttle;

@@ -240,9 +240,10 @@ namespace CyleVel.Shared
                 float mix = i / 2000f;
                 data[i] = data[i] * mix + data[n - 2000 + i] * (1f - mix);
             }
-            // The clip keeps samples 2000 to n - 1: 42100 samples, about 1.91 s at 22050 Hz.
+            // The clip keeps samples 0 to n - 2001: 42100 samples, about 1.91 s at 22050 Hz. Its
+            // crossfaded start follows on from the last sample kept.
             var tiled = new float[n - 2000];
-            System.Array.Copy(data, 2000, tiled, 0, tiled.Length);
+            System.Array.Copy(data, 0, tiled, 0, tiled.Length);
             for (int i = 0; i < tiled.Length; i++) tiled[i] *= 0.8f / peak;
             _skidClip = AudioClip.Create("dh_vehicle_skid", tiled.Length, 1, 22050, false);
             SetData.Invoke(_skidClip, new object[] { tiled, 0 });
@@ -298,8 +299,9 @@ namespace CyleVel.Shared
             // 42100 samples at 22050 Hz, about 1.91 s.
             _rollClip = AudioClip.Create("dh_vehicle_roll", tile, 1, 22050, false);
             var tiled = new float[tile];
-            // Copies data[2000] through data[44099], exactly tile samples.
-            System.Array.Copy(data, 2000, tiled, 0, tile);
+            // Copies data[0] through data[42099], exactly tile samples; the crossfaded start follows
+            // on from data[42099].
+            System.Array.Copy(data, 0, tiled, 0, tile);
             SetData.Invoke(_rollClip, new object[] { tiled, 0 });
             return _rollClip;
         }

@@ -119,10 +119,8 @@ namespace CyleVel.Shared
       foreach (var kv in Bodies) if (kv.Key == null) Gone.Add(kv.Key);
       foreach (var p in Gone) Bodies.Remove(p);
       // Stale riders are dropped and the passenger mark is kept up to date even while posing is
-      // off.
-      if (!Enabled) return;
-
-      foreach (var v in GroundVehicle.Loaded)
+      // off; then nobody is posed, so every body is released below.
+      if (Enabled) foreach (var v in GroundVehicle.Loaded)
       {
         if (v == null) continue;
         var rider = v.RiderNow();
