@@ -104,6 +104,7 @@ namespace MountainBikes
             PieceReload.UnloadPiece(_prefab, scene != null ? Hammer(scene) : null);
             // With _prefab cleared, the next Register builds everything again from the Raft.
             _prefab = null;
+            UnityEngine.Object.Destroy(_holder);
             _holder = null;
             VehicleLook.Clear();
         }
