@@ -79,10 +79,10 @@ namespace CyleVel.Shared
                 {
                     // The local player must be attached within 1 m of the seat. A remote player
                     // only needs to be within 6 m.
-                    bool asked = p == Player.m_localPlayer
+                    bool near = p == Player.m_localPlayer
                         ? p.IsAttached() && Vector3.Distance(p.transform.position, _seat.position) < 1f
                         : Vector3.Distance(p.transform.position, _seat.position) < 6f;
-                    return asked ? p : null;
+                    return near ? p : null;
                 }
             }
 
@@ -597,7 +597,7 @@ namespace CyleVel.Shared
             int hits = 0;
             int hitsFront = 0;
             float wheelR = Mathf.Min(0.18f, Spec.WheelRadius * 0.5f);
-            float length = (0.45f + Spec.Travel) + Spec.WheelRadius;
+            float length = 0.45f + Spec.Travel + Spec.WheelRadius;
             // Per-wheel spring rate chosen so the weight, shared evenly across n wheels,
             // compresses each spring by half its travel at rest. Example: mass 100, gravity 9.81,
             // n 2, Travel 0.2 gives 981 / (2 * 0.1) = 4905 N/m.
@@ -613,7 +613,7 @@ namespace CyleVel.Shared
                 if (Physics.SphereCast(start, wheelR, -t.up, out RaycastHit ground, length - wheelR, _mask, QueryTriggerInteraction.Ignore))
                 {
                     float travelled = ground.distance + wheelR;
-                    float compression = Mathf.Clamp((length - travelled), 0f, Spec.Travel + 0.45f);
+                    float compression = Mathf.Clamp(length - travelled, 0f, Spec.Travel + 0.45f);
                     Vector3 contact = start - t.up * (travelled - Spec.WheelRadius);
                     float rate = Vector3.Dot(_body.GetPointVelocity(contact), t.up);
                     // Clamped at zero so the spring only ever pushes, and capped at 2.5 times the
@@ -622,7 +622,7 @@ namespace CyleVel.Shared
                     _body.AddForceAtPosition(t.up * force, contact);
                     // At rest the compression is Travel * 0.5, so the drop is also Travel * 0.5.
                     // Update then draws the wheel exactly at its Spec.Wheels position.
-                    _drop[i] = Mathf.Clamp((Spec.Travel - compression), 0f, Spec.Travel);
+                    _drop[i] = Mathf.Clamp(Spec.Travel - compression, 0f, Spec.Travel);
                     _contact[i] = true;
                     hits++;
                     if (i < Spec.Front)
@@ -652,7 +652,7 @@ namespace CyleVel.Shared
 
             // Only the rider's own client owns the vehicle and runs this, so it dismounts its
             // local player after 0.6 s lying on its side.
-            _flippedFor = t.up.y < 0.1f & rider ? _flippedFor + dt : 0f;
+            _flippedFor = t.up.y < 0.1f && rider ? _flippedFor + dt : 0f;
             if (_flippedFor > 0.6f && Player.m_localPlayer != null && GetUser() == Player.m_localPlayer.GetZDOID().UserID)
             {
                 _flippedFor = 0f;
@@ -677,7 +677,7 @@ namespace CyleVel.Shared
                 return;
             }
             // Landing dust and thud happen only after more than 0.25 s in the air with a rider.
-            if (_airTime > 0.25f & rider)
+            if (_airTime > 0.25f && rider)
             {
                 Landed(Mathf.Abs(_airVy));
             }
@@ -687,9 +687,9 @@ namespace CyleVel.Shared
             Vector3 along = Vector3.ProjectOnPlane(t.forward, surface);
             Vector3 f = along.normalized;
             Vector3 s = Vector3.Cross(surface, f);
-            Vector3 self = _body.linearVelocity;
-            float vFore = Vector3.Dot(self, f);
-            float vSide = Vector3.Dot(self, s);
+            Vector3 current = _body.linearVelocity;
+            float vFore = Vector3.Dot(current, f);
+            float vSide = Vector3.Dot(current, s);
             // Acceleration and grip both scale with this value. Example: one wheel of two grounded
             // gives half drive and half grip.
             float wheelShare = hits / (float)n;
@@ -701,7 +701,7 @@ namespace CyleVel.Shared
 
             float cruise = Spec.Cruise();
             float top = Spec.Top();
-            if (Spec.Stamina is not null & rider && throttle > 0.1f && Player.m_localPlayer != null && GetUser() == Player.m_localPlayer.GetZDOID().UserID)
+            if (Spec.Stamina is not null && rider && throttle > 0.1f && Player.m_localPlayer != null && GetUser() == Player.m_localPlayer.GetZDOID().UserID)
             {
                 // The cost per step is Stamina() per second, tripled when running and scaled by
                 // throttle. Example: Stamina 2, running, throttle 1, dt 0.02 gives 0.12.
@@ -733,7 +733,7 @@ namespace CyleVel.Shared
                 want = (run ? top : cruise) * throttle;
                 pull = vFore < want ? Spec.Accel() : Spec.Accel() * 1.5f;
             }
-            else if (throttle < -0.1f | brake)
+            else if (throttle < -0.1f || brake)
             {
                 // Braking while moving forward faster than 1 m/s aims for a stop. Otherwise it
                 // reverses at least 30% of Reverse speed, even with only block held. Stopping
@@ -767,15 +767,15 @@ namespace CyleVel.Shared
                 float ceiling = Mathf.Min(Mathf.Max(pace, 2f) / radius, Spec.LateralAccel / Mathf.Max(pace, 1f), Spec.TurnRate() * Mathf.Deg2Rad);
                 // Steering is mirrored when rolling backwards faster than 0.5 m/s, as with a real
                 // front wheel.
-                float want_ = _steer * ceiling * (vFore < -0.5f ? -1f : 1f);
-                spun = Mathf.MoveTowards(spunAbout, want_, 16f * dt);
+                float wantSpin = _steer * ceiling * (vFore < -0.5f ? -1f : 1f);
+                spun = Mathf.MoveTowards(spunAbout, wantSpin, 16f * dt);
                 _body.angularVelocity += surface * (spun - spunAbout);
             }
 
             // Sideways speed decays exponentially with grip, scaled by how many wheels touch.
             // Without a rider the grip is four times stronger, so a parked vehicle does not creep.
             float slide = vSide * Mathf.Exp(-Spec.Grip() * dt * wheelShare * (rider ? 1f : 4f));
-            Vector3 velocity = self + f * (forward - vFore) + s * (slide - vSide);
+            Vector3 velocity = current + f * (forward - vFore) + s * (slide - vSide);
             // The velocity is turned by this step's yaw, so the heading and the direction of
             // travel stay together instead of the body sliding sideways.
             _body.linearVelocity = Quaternion.AngleAxis(spun * Mathf.Rad2Deg * dt, surface) * velocity;
@@ -909,21 +909,21 @@ namespace CyleVel.Shared
             }
             // Lights, kickstand, cranks and sound follow whether a rider id is stored, not whether
             // that rider is near.
-            bool lit = GetUser() != 0;
+            bool ridden = GetUser() != 0;
             bool dark = !EnvMan.IsDaylight() || Player.m_localPlayer != null && Player.m_localPlayer.InInterior();
-            bool tailOn = lit && dark;
-            bool brakingNow = lit && Gear >= 3;
-            foreach (Light lamp in _headLights) { lamp.enabled = tailOn; }
-            foreach (Light lamp in _tailLights) { lamp.enabled = lit && dark || brakingNow; lamp.intensity = brakingNow ? 1.6f : 0.5f; }
-            Glow(_headLens, tailOn ? 2.2f : 0f, new Color(1f, 0.93f, 0.75f));
-            Glow(_tailLens, lit ? brakingNow ? 3.0f : dark ? 1.0f : 0.35f : 0f, new Color(1f, 0.1f, 0.05f));
+            bool headOn = ridden && dark;
+            bool brakingNow = ridden && Gear >= 3;
+            foreach (Light lamp in _headLights) { lamp.enabled = headOn; }
+            foreach (Light lamp in _tailLights) { lamp.enabled = ridden && dark || brakingNow; lamp.intensity = brakingNow ? 1.6f : 0.5f; }
+            Glow(_headLens, headOn ? 2.2f : 0f, new Color(1f, 0.93f, 0.75f));
+            Glow(_tailLens, ridden ? brakingNow ? 3.0f : dark ? 1.0f : 0.35f : 0f, new Color(1f, 0.1f, 0.05f));
             if (_bars != null)
             {
                 _bars.localRotation = Quaternion.Euler(0f, _steerShown * 30f, 0f);
             }
             if (_cranks != null)
             {
-                if (lit && alongNow > 0.8f)
+                if (ridden && alongNow > 0.8f)
                 {
                     // The cranks turn 0.9 rad per metre, only when ridden and moving forward
                     // faster than 0.8 m/s. Pedals counter-rotate so they stay level.
@@ -937,7 +937,7 @@ namespace CyleVel.Shared
             }
             if (_kickstand != null)
             {
-                _kickstand.localRotation = Quaternion.Slerp(_kickstand.localRotation, Quaternion.Euler(lit ? 80f : 0f, 0f, 0f), Mathf.Clamp01(dt * 7f));
+                _kickstand.localRotation = Quaternion.Slerp(_kickstand.localRotation, Quaternion.Euler(ridden ? 80f : 0f, 0f, 0f), Mathf.Clamp01(dt * 7f));
             }
             if (Spec.Paints is not null && Spec.Paints.Length > 0 && Time.time > _paintReadAt)
             {
@@ -974,14 +974,14 @@ namespace CyleVel.Shared
                         _contact[i] = Mathf.Abs(_velocity.y) < 2f;
                     }
                 }
-                bool digging = lit && Gear >= 1 && Mathf.Abs(alongNow) < 3.5f && _nview.IsOwner();
+                bool digging = ridden && Gear >= 1 && Mathf.Abs(alongNow) < 3.5f && _nview.IsOwner();
                 _dust.Tick(_foot, _contact, Mathf.Clamp01(Mathf.Abs(alongNow) / Mathf.Max(1f, Spec.Top())), Mathf.Abs(_steerShown), digging);
             }
             float onLine = Mathf.Abs(alongNow * _yawRate);
             // The squeal is 0 below half of LateralAccel and reaches 1 at full LateralAccel.
             // Example: with LateralAccel 6, onLine 4.5 gives 0.5.
             float squeal = Mathf.Clamp01((onLine - 0.5f * Spec.LateralAccel) / (0.5f * Spec.LateralAccel));
-            _sound?.Tick(lit, Mathf.Clamp01(Mathf.Abs(alongNow) / Mathf.Max(1f, Spec.Top())), _nview.IsOwner() ? _wheelsOnGround > 0f : true, squeal);
+            _sound?.Tick(ridden, Mathf.Clamp01(Mathf.Abs(alongNow) / Mathf.Max(1f, Spec.Top())), !_nview.IsOwner() || _wheelsOnGround > 0f, squeal);
         }
         private void Glow(Renderer[] lenses, float strength, Color colour)
         {
