@@ -274,7 +274,7 @@ namespace CyleVel.Shared
                 data[i] = env * (0.9f * Mathf.Sin(phase) + 0.5f * lowpass);
             }
             // Not normalised; Thud's strength is the only scaling applied.
-            _thudClip = AudioClip.Create("dh_vehicle_thud", n, 1, 22050, false);
+            _thudClip = AudioClip.Create("dh_vehicle_thud", n, 1, rate, false);
             SetData.Invoke(_thudClip, new object[] { data, 0 });
             return _thudClip;
         }
@@ -292,7 +292,7 @@ namespace CyleVel.Shared
                 lpB += (lpA - lpB) * 0.4f;
                 data[i] = lpB;
             }
-            for (int i = 0; i < 2000; i++) { float mix = i / 2000f; data[i] = data[i] * mix + data[42100 + i] * (1f - mix); }
+            for (int i = 0; i < 2000; i++) { float mix = i / 2000f; data[i] = data[i] * mix + data[tile + i] * (1f - mix); }
             float peak = 0.001f;
             for (int i = 0; i < n; i++) peak = Mathf.Max(peak, Mathf.Abs(data[i]));
             for (int i = 0; i < n; i++) data[i] *= 0.8f / peak;
@@ -680,10 +680,9 @@ namespace CyleVel.Shared
 
         internal static Material Of(string name)
         {
-            Material material;
             // An unknown name falls back to the first swatch; before Harvest or after Clear the
             // map is empty and this returns null.
-            return Made.TryGetValue(name, out material) ? material : Made.Values.FirstOrDefault();
+            return Made.TryGetValue(name, out var material) ? material : Made.Values.FirstOrDefault();
         }
 
         internal static void Clear() { Made.Clear(); }

@@ -329,8 +329,8 @@ namespace CyleVel.Shared
                     // Profile x is the offset along the axle (the X axis) and y the distance from
                     // it, so the tyre spins about X.
                     verts.Add(new Vector3(prof[pi].x, 0, 0) + ring * prof[pi].y);
-                    Vector2 dNo = new Vector2(0, (R + rimR) * 0.5f);
-                    Vector2 n2 = prof[pi] - dNo;
+                    Vector2 sectionCentre = new Vector2(0, (R + rimR) * 0.5f);
+                    Vector2 n2 = prof[pi] - sectionCentre;
                     // The normal points from the section centre. It is scaled by the half width
                     // and the half section height, so sidewalls get sideways normals and the crown
                     // points outward.

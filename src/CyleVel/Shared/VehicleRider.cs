@@ -126,22 +126,22 @@ namespace CyleVel.Shared
         var rider = v.RiderNow();
         // Placed on the seat before the bones are read, so the pose is solved from there.
         if (rider != null) Seat(rider, v.Seat);
-        var rb = rider != null ? Prepare(rider) : null;
-        if (rb != null)
+        var riderBody = rider != null ? Prepare(rider) : null;
+        if (riderBody != null)
         {
-          PoseRider(rb, v);
-          Remember(rb);
-          if (rider == Player.m_localPlayer) Snapshot(rb, v);
+          PoseRider(riderBody, v);
+          Remember(riderBody);
+          if (rider == Player.m_localPlayer) Snapshot(riderBody, v);
         }
 
         var pillion = v.PassengerSeat != null ? v.PassengerNow() : null;
         // The same player in both seats is posed once, as the driver.
         if (pillion != null && pillion != rider) Seat(pillion, v.PassengerSeat);
-        var pb = pillion != null && pillion != rider ? Prepare(pillion) : null;
-        if (pb != null)
+        var pillionBody = pillion != null && pillion != rider ? Prepare(pillion) : null;
+        if (pillionBody != null)
         {
-          PosePassenger(pb, v, rb);                                   // Holding on to the one in front, if there is one.
-          Remember(pb);
+          PosePassenger(pillionBody, v, riderBody);                   // Holding on to the one in front, if there is one.
+          Remember(pillionBody);
         }
       }
 
