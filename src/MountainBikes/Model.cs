@@ -6,8 +6,7 @@ namespace MountainBikes
     internal static class Model
     {
         /// <summary>
-        /// Axle height in Wheels is also 0.36, so each tyre's bottom touches y 0. Keep the two
-        /// equal.
+        /// The axle height in Wheels, so each tyre's bottom touches y 0.
         /// </summary>
         internal const float WheelRadius = 0.36f;
         internal const float WheelWidth = 0.1f;
@@ -17,10 +16,10 @@ namespace MountainBikes
         /// Index 0 is the front axle (+z) and index 1 the rear; Build relies on that order. The
         /// wheelbase is 1.24.
         /// </summary>
-        internal static readonly Vector3[] Wheels = { new Vector3(0f, 0.36f, 0.62f), new Vector3(0f, 0.36f, -0.62f) };
+        internal static readonly Vector3[] Wheels = { new Vector3(0f, WheelRadius, 0.62f), new Vector3(0f, WheelRadius, -0.62f) };
         internal static readonly Vector3 SeatPoint = new Vector3(0f, 0.51f, -0.13f);
 
-        internal static Transform Seat(Transform parent, string name, Vector3 at)
+        internal static Transform Marker(Transform parent, string name, Vector3 at)
         {
             var go = new GameObject(name).transform;
             // Passing false keeps the given local position rather than the world one.
@@ -58,21 +57,21 @@ namespace MountainBikes
             var frontAxle = Wheels[0];
 
             // the frame is one straight run of tube from end to end, not boxes standing on a plate.
-            Cs("paint_headtube", neck, head, 0.036f, 0.036f, paint);
-            Cs("paint_toptube", new Vector3(0f, 0.885f, 0.41f), topTo, 0.027f, 0.022f, paint);
-            Cs("paint_downtube", new Vector3(0f, 0.8f, 0.44f), bb, 0.040f, 0.03f, paint);
-            Cs("paint_seattube", bb, seatLug, 0.027f, 0.022f, paint);
+            FrameTube("paint_headtube", neck, head, 0.036f, 0.036f, paint);
+            FrameTube("paint_toptube", new Vector3(0f, 0.885f, 0.41f), topTo, 0.027f, 0.022f, paint);
+            FrameTube("paint_downtube", new Vector3(0f, 0.8f, 0.44f), bb, 0.040f, 0.03f, paint);
+            FrameTube("paint_seattube", bb, seatLug, 0.027f, 0.022f, paint);
             foreach (float side in new[] { -1f, 1f })
             {
                 // The stays splay from ±0.03 at the bottom bracket to ±0.058 at the axle, meeting
                 // the dropouts.
-                Cs("paint_chainstay", bb + new Vector3(side * 0.03f, 0f, 0f), rearAxle + new Vector3(side * 0.058f, 0f, 0f), 0.021f, 0.015f, paint);
-                Cs("paint_seatstay", topTo + new Vector3(side * 0.02f, 0f, 0f), rearAxle + new Vector3(side * 0.058f, 0.01f, 0f), 0.014f, 0.011f, paint);
+                FrameTube("paint_chainstay", bb + new Vector3(side * 0.03f, 0f, 0f), rearAxle + new Vector3(side * 0.058f, 0f, 0f), 0.021f, 0.015f, paint);
+                FrameTube("paint_seatstay", topTo + new Vector3(side * 0.02f, 0f, 0f), rearAxle + new Vector3(side * 0.058f, 0.01f, 0f), 0.014f, 0.011f, paint);
                 // side is formatted into the name, so the two dropouts differ by name.
-                Cc(PrimitiveType.Cube, "paint_dropout_" + side, rearAxle + new Vector3(side * 0.058f, 0f, 0f), new Vector3(0.012f, 0.07f, 0.05f), paint);
+                FrameShape(PrimitiveType.Cube, "paint_dropout_" + side, rearAxle + new Vector3(side * 0.058f, 0f, 0f), new Vector3(0.012f, 0.07f, 0.05f), paint);
             }
-            Cs("seatpost", seatLug, new Vector3(0f, 1.075f, -0.165f), 0.015f, 0.015f, frame);
-            Cc(PrimitiveType.Cube, "seat_clamp", seatLug + new Vector3(0f, 0.012f, 0f), new Vector3(0.05f, 0.022f, 0.03f), silver);
+            FrameTube("seatpost", seatLug, new Vector3(0f, 1.075f, -0.165f), 0.015f, 0.015f, frame);
+            FrameShape(PrimitiveType.Cube, "seat_clamp", seatLug + new Vector3(0f, 0.012f, 0f), new Vector3(0.05f, 0.022f, 0.03f), silver);
             // saddle: a cambered top that drops off to the nose and rides fore and aft on the rails.
             VehicleMesh.Add(lean, "saddle", VehicleMesh.Loft(new[]
             {
@@ -82,12 +81,12 @@ namespace MountainBikes
                 new VehicleMesh.Station(-0.04f, 0.026f, 1.078f, 1.100f, 2.60f),
                 new VehicleMesh.Station( 0.00f, 0.016f, 1.080f, 1.098f, 2.40f),
             }, 14, 3), seat);
-            Cc(PrimitiveType.Cube, "saddle_rails", new Vector3(0f, 1.070f, -0.160f), new Vector3(0.040f, 0.010f, 0.20f), silver);
+            FrameShape(PrimitiveType.Cube, "saddle_rails", new Vector3(0f, 1.070f, -0.160f), new Vector3(0.040f, 0.010f, 0.20f), silver);
 
             // fork: two stanchions and a little brace.
             var crown = new Vector3(0f, 0.755f, 0.46f);
-            Cs("fork_crown", crown + new Vector3(-0.058f, 0f, 0f), crown + new Vector3(0.058f, 0f, 0f), 0.02f, 0.02f, frame);
-            Cs("fork_steerer", neck, crown, 0.016f, 0.016f, frame, false);
+            FrameTube("fork_crown", crown + new Vector3(-0.058f, 0f, 0f), crown + new Vector3(0.058f, 0f, 0f), 0.02f, 0.02f, frame);
+            FrameTube("fork_steerer", neck, crown, 0.016f, 0.016f, frame, false);
             foreach (float side in new[] { -1f, 1f })
             {
                 // These points are the crown ends (crown ± 0.058), so the stanchions meet
@@ -95,10 +94,10 @@ namespace MountainBikes
                 var stroke = new Vector3(side * 0.058f, 0.755f, 0.460f);
                 var slider = new Vector3(side * 0.06f, 0.575f, 0.535f);
                 var bottom = frontAxle + new Vector3(side * 0.062f, 0f, 0f);
-                Cs("fork_stanchion", stroke, slider, 0.0175f, 0.0175f, chrome);
-                Cs("fork_lower", slider, bottom, 0.026f, 0.021f, cream);
+                FrameTube("fork_stanchion", stroke, slider, 0.0175f, 0.0175f, chrome);
+                FrameTube("fork_lower", slider, bottom, 0.026f, 0.021f, cream);
             }
-            Cs("fork_brace", new Vector3(-0.06f, 0.52f, 0.555f), new Vector3(0.06f, 0.52f, 0.555f), 0.011f, 0.011f, cream, false);
+            FrameTube("fork_brace", new Vector3(-0.06f, 0.52f, 0.555f), new Vector3(0.06f, 0.52f, 0.555f), 0.011f, 0.011f, cream, false);
 
             // discs and fixed calipers.
             var rotorF = VehicleMesh.Tyre(0.088f, 0.004f, 0.062f, 28);
@@ -107,38 +106,39 @@ namespace MountainBikes
             // don't overlap.
             VehicleMesh.Add(lean, "rotor_front", rotorF, silver, frontAxle + new Vector3(-0.07f, 0f, 0f));
             VehicleMesh.Add(lean, "rotor_rear", rotorR, silver, rearAxle + new Vector3(-0.07f, 0f, 0f));
-            Cc(PrimitiveType.Cylinder, "rotor_hub_front", frontAxle + new Vector3(-0.07f, 0f, 0f), new Vector3(0.12f, 0.004f, 0.12f), frame, new Vector3(0f, 0f, 90f));
-            Cc(PrimitiveType.Cylinder, "rotor_hub_rear", rearAxle + new Vector3(-0.07f, 0f, 0f), new Vector3(0.105f, 0.004f, 0.105f), frame, new Vector3(0f, 0f, 90f));
-            Cc(PrimitiveType.Cube, "caliper_front", frontAxle + new Vector3(-0.078f, 0.07f, -0.035f), new Vector3(0.022f, 0.036f, 0.040f), frame);
-            Cc(PrimitiveType.Cube, "caliper_rear", rearAxle + new Vector3(-0.073f, 0.062f, 0.035f), new Vector3(0.022f, 0.036f, 0.040f), frame);
+            FrameShape(PrimitiveType.Cylinder, "rotor_hub_front", frontAxle + new Vector3(-0.07f, 0f, 0f), new Vector3(0.12f, 0.004f, 0.12f), frame, new Vector3(0f, 0f, 90f));
+            FrameShape(PrimitiveType.Cylinder, "rotor_hub_rear", rearAxle + new Vector3(-0.07f, 0f, 0f), new Vector3(0.105f, 0.004f, 0.105f), frame, new Vector3(0f, 0f, 90f));
+            FrameShape(PrimitiveType.Cube, "caliper_front", frontAxle + new Vector3(-0.078f, 0.07f, -0.035f), new Vector3(0.022f, 0.036f, 0.040f), frame);
+            FrameShape(PrimitiveType.Cube, "caliper_rear", rearAxle + new Vector3(-0.073f, 0.062f, 0.035f), new Vector3(0.022f, 0.036f, 0.040f), frame);
 
             // the cockpit: the whole unit lives under one pivot, so the bars, grips, levers,
             // cables, bell and lamp all move together.
             var pivot = new Vector3(0f, 0f, 0.400f);
-            // Anything placed on this node must be given relative to pivot, as Cd, Ce and the grip
-            // and headlight positions do. Rotating this node turns the whole cockpit about pivot.
+            // Anything placed on this node must be given relative to pivot, as BarTube, BarShape and
+            // the grip and headlight positions do. Rotating this node turns the whole cockpit about
+            // pivot.
             var bars = new GameObject("handlebars").transform;
             bars.SetParent(lean, false);
             bars.localPosition = pivot;
-            Cd("stem", head + new Vector3(0f, 0.012f, 0f), new Vector3(0f, 0.972f, 0.46f), 0.021f, 0.019f, frame);
-            Ce(PrimitiveType.Cylinder, "headset_cap", head + new Vector3(0f, 0.030f, 0f), new Vector3(0.05f, 0.012f, 0.05f), silver);
+            BarTube("stem", head + new Vector3(0f, 0.012f, 0f), new Vector3(0f, 0.972f, 0.46f), 0.021f, 0.019f, frame);
+            BarShape(PrimitiveType.Cylinder, "headset_cap", head + new Vector3(0f, 0.030f, 0f), new Vector3(0.05f, 0.012f, 0.05f), silver);
             foreach (float side in new[] { -1f, 1f })
             {
-                Cd("bar", new Vector3(side * 0.04f, 0.978f, 0.460f), new Vector3(side * 0.34f, 0.99f, 0.405f), 0.0115f, 0.0115f, frame);
-                Cd("grip", new Vector3(side * 0.22f, 0.9865f, 0.4275f), new Vector3(side * 0.37f, 0.992f, 0.4f), 0.0185f, 0.0185f, frame, false);
-                Cd("lever", new Vector3(side * 0.205f, 0.985f, 0.43f), new Vector3(side * 0.2f, 0.965f, 0.52f), 0.007f, 0.005f, silver);
+                BarTube("bar", new Vector3(side * 0.04f, 0.978f, 0.460f), new Vector3(side * 0.34f, 0.99f, 0.405f), 0.0115f, 0.0115f, frame);
+                BarTube("grip", new Vector3(side * 0.22f, 0.9865f, 0.4275f), new Vector3(side * 0.37f, 0.992f, 0.4f), 0.0185f, 0.0185f, frame, false);
+                BarTube("lever", new Vector3(side * 0.205f, 0.985f, 0.43f), new Vector3(side * 0.2f, 0.965f, 0.52f), 0.007f, 0.005f, silver);
                 // The grip marker is parented to bars, so it turns with the steering; subtracting
                 // pivot keeps it at lean-frame z 0.414.
-                Seat(bars, side < 0f ? "grip_l" : "grip_r", new Vector3(side * 0.295f, 0.989f, 0.414f) - pivot);
+                Marker(bars, side < 0f ? "grip_l" : "grip_r", new Vector3(side * 0.295f, 0.989f, 0.414f) - pivot);
                 // the thumb shifter, a small box on the bar.
-                Ce(PrimitiveType.Cube, "shifter", new Vector3(side * 0.15f, 0.97f, 0.445f), new Vector3(0.04f, 0.022f, 0.045f), frame);
-                Cd("cable", new Vector3(side * 0.2f, 0.968f, 0.47f), new Vector3(side * 0.03f, 0.88f, 0.44f), 0.003f, 0.003f, frame, false);
+                BarShape(PrimitiveType.Cube, "shifter", new Vector3(side * 0.15f, 0.97f, 0.445f), new Vector3(0.04f, 0.022f, 0.045f), frame);
+                BarTube("cable", new Vector3(side * 0.2f, 0.968f, 0.47f), new Vector3(side * 0.03f, 0.88f, 0.44f), 0.003f, 0.003f, frame, false);
             }
-            Ce(PrimitiveType.Sphere, "bell", new Vector3(-0.1f, 0.995f, 0.45f), new Vector3(0.045f, 0.035f, 0.045f), chrome);
+            BarShape(PrimitiveType.Sphere, "bell", new Vector3(-0.1f, 0.995f, 0.45f), new Vector3(0.045f, 0.035f, 0.045f), chrome);
             // headlight: a small housing with a bright lens, and the beam light set into it,
             // switched off to start with.
-            Ce(PrimitiveType.Cube, "lamp_housing", new Vector3(0f, 1.005f, 0.515f), new Vector3(0.06f, 0.046f, 0.05f), frame);
-            Ce(PrimitiveType.Sphere, "lens_head", new Vector3(0f, 1.005f, 0.54f), new Vector3(0.05f, 0.04f, 0.03f), lensHead);
+            BarShape(PrimitiveType.Cube, "lamp_housing", new Vector3(0f, 1.005f, 0.515f), new Vector3(0.06f, 0.046f, 0.05f), frame);
+            BarShape(PrimitiveType.Sphere, "lens_head", new Vector3(0f, 1.005f, 0.54f), new Vector3(0.05f, 0.04f, 0.03f), lensHead);
             // Parented to bars, so the beam turns with the steering.
             var beam = new GameObject("headlight").transform;
             beam.SetParent(bars, false);
@@ -168,7 +168,7 @@ namespace MountainBikes
                 // Parented to the pedal, so the foot point follows the crank as it turns. The
                 // offset is in the pedal's own local space, so any scale on the pedal multiplies
                 // it as well.
-                Seat(pad, side < 0f ? "foot_l" : "foot_r", new Vector3(0f, 4.0909095f, 0f));
+                Marker(pad, side < 0f ? "foot_l" : "foot_r", new Vector3(0f, 4.0909095f, 0f));
             }
             VehicleKit.Shape(crank, PrimitiveType.Cylinder, "chainring", new Vector3(0.085f, 0f, 0f), new Vector3(0.20f, 0.007f, 0.20f), silver, new Vector3(0f, 0f, 90f));
             VehicleKit.Shape(crank, PrimitiveType.Cylinder, "chainring_inner", new Vector3(0.07f, 0f, 0f), new Vector3(0.13f, 0.007f, 0.13f), frame, new Vector3(0f, 0f, 90f));
@@ -185,19 +185,19 @@ namespace MountainBikes
             // alternate silver and frame.
             for (int i = 0; i < 5; i++)
             {
-                Cc(PrimitiveType.Cylinder, "cassette", sprockets + new Vector3(i * 0.009f, 0f, 0f),
-                    Vector3.one * 0f + new Vector3(0.11f - i * 0.014f, 0.004f, 0.11f - i * 0.014f),
+                FrameShape(PrimitiveType.Cylinder, "cassette", sprockets + new Vector3(i * 0.009f, 0f, 0f),
+                    new Vector3(0.11f - i * 0.014f, 0.004f, 0.11f - i * 0.014f),
                     i % 2 == 0 ? silver : frame, new Vector3(0f, 0f, 90f));
             }
             // The top run starts 0.095 above the bottom bracket (y 0.405) and ends at the cassette
             // top. The lower run ends near the lower pulley.
-            Cs("chain_top", new Vector3(0.085f, 0.405f, -0.02f), sprockets + new Vector3(0.015f, 0.075f, 0f), 0.006f, 0.006f, frame, false);
-            Cs("chain_low", new Vector3(0.085f, 0.215f, -0.02f), rearAxle + new Vector3(0.05f, -0.16f, -0.05f), 0.006f, 0.006f, frame, false);
+            FrameTube("chain_top", new Vector3(0.085f, 0.405f, -0.02f), sprockets + new Vector3(0.015f, 0.075f, 0f), 0.006f, 0.006f, frame, false);
+            FrameTube("chain_low", new Vector3(0.085f, 0.215f, -0.02f), rearAxle + new Vector3(0.05f, -0.16f, -0.05f), 0.006f, 0.006f, frame, false);
             // derailleur cage hanging behind and below the hub, with its two pulleys.
-            Cc(PrimitiveType.Cube, "derailleur", rearAxle + new Vector3(0.055f, -0.07f, -0.02f), new Vector3(0.03f, WheelWidth, 0.04f), frame);
-            Cs("derailleur_cage", rearAxle + new Vector3(0.055f, -0.100f, -0.03f), rearAxle + new Vector3(0.055f, -0.19f, -0.05f), 0.006f, 0.006f, silver, false);
-            Cc(PrimitiveType.Cylinder, "pulley", rearAxle + new Vector3(0.055f, -0.19f, -0.05f), new Vector3(0.04f, 0.006f, 0.04f), silver, new Vector3(0f, 0f, 90f));
-            Cc(PrimitiveType.Cylinder, "pulley", rearAxle + new Vector3(0.055f, -0.100f, -0.03f), new Vector3(0.03f, 0.006f, 0.03f), silver, new Vector3(0f, 0f, 90f));
+            FrameShape(PrimitiveType.Cube, "derailleur", rearAxle + new Vector3(0.055f, -0.07f, -0.02f), new Vector3(0.03f, WheelWidth, 0.04f), frame);
+            FrameTube("derailleur_cage", rearAxle + new Vector3(0.055f, -0.100f, -0.03f), rearAxle + new Vector3(0.055f, -0.19f, -0.05f), 0.006f, 0.006f, silver, false);
+            FrameShape(PrimitiveType.Cylinder, "pulley", rearAxle + new Vector3(0.055f, -0.19f, -0.05f), new Vector3(0.04f, 0.006f, 0.04f), silver, new Vector3(0f, 0f, 90f));
+            FrameShape(PrimitiveType.Cylinder, "pulley", rearAxle + new Vector3(0.055f, -0.100f, -0.03f), new Vector3(0.03f, 0.006f, 0.03f), silver, new Vector3(0f, 0f, 90f));
 
             // the water bottle, along the down tube and set off its line along the tube's normal.
             {
@@ -206,14 +206,14 @@ namespace MountainBikes
                 // right angles to it in the y-z plane. Because dir.y < 0, the sign is kept and the
                 // bottle sits up and back, inside the main triangle. Its middle lands near
                 // (0,0.584,0.179).
-                var bbA = new Vector3(0f, 0.80f, 0.44f);   // top of the down tube
-                var stA = bb;                              // bottom bracket
-                var dir = (stA - bbA).normalized;
+                var tubeTop = new Vector3(0f, 0.80f, 0.44f);   // top of the down tube
+                var tubeBottom = bb;                           // bottom bracket
+                var dir = (tubeBottom - tubeTop).normalized;
                 var away = new Vector3(0f, -dir.z, dir.y).normalized;
                 away *= dir.y < 0f ? 1f : -1f;
-                var mid = Vector3.Lerp(bbA, stA, 0.5f) + away * 0.043f;
-                Cs("bottle", mid - dir * 0.095f, mid + dir * 0.095f, 0.032f, 0.032f, cream);
-                Cc(PrimitiveType.Cylinder, "bottle_cap", mid - dir * 0.108f,
+                var mid = Vector3.Lerp(tubeTop, tubeBottom, 0.5f) + away * 0.043f;
+                FrameTube("bottle", mid - dir * 0.095f, mid + dir * 0.095f, 0.032f, 0.032f, cream);
+                FrameShape(PrimitiveType.Cylinder, "bottle_cap", mid - dir * 0.108f,
                     new Vector3(0.03f, 0.014f, 0.030f), red,
                     dir.y < 0f ? new Vector3(-90f, 0f, 0f) : Vector3.zero);
             }
@@ -228,7 +228,7 @@ namespace MountainBikes
             VehicleKit.Shape(stand, PrimitiveType.Cube, "kickstand_foot", new Vector3(-0.012f, -0.298f, -0.095f), new Vector3(0.05f, 0.012f, 0.05f), frame);
 
             // taillight, same lighting trick as the front.
-            Cc(PrimitiveType.Cube, "lens_tail", new Vector3(0f, 0.97f, -0.205f), new Vector3(0.05f, 0.045f, 0.02f), lensTail);
+            FrameShape(PrimitiveType.Cube, "lens_tail", new Vector3(0f, 0.97f, -0.205f), new Vector3(0.05f, 0.045f, 0.02f), lensTail);
             // Parented to lean, not bars, so the tail lamp does not steer.
             var tailBeam = new GameObject("taillight").transform;
             tailBeam.SetParent(lean, false);
@@ -259,11 +259,11 @@ namespace MountainBikes
                 VehicleMesh.Add(spin, "rim", rim, silver, new Vector3(0f, 0f, 0f));
                 // 40 rows at 9° cover the full 360°. Each row has two lugs at ±0.02 across the
                 // tread (WheelWidth*0.2), yawed ±30° into a chevron. That makes 80 lugs per wheel.
-                for (int tr = 0; tr < 40; tr++)
+                for (int row = 0; row < 40; row++)
                 {
                     var treadGrid = new GameObject("tread").transform;
                     treadGrid.SetParent(spin, false);
-                    treadGrid.localRotation = Quaternion.Euler(tr * 9f, 0f, 0f);
+                    treadGrid.localRotation = Quaternion.Euler(row * 9f, 0f, 0f);
                     foreach (float s in new[] { -1f, 1f })
                     {
                         // The lug height is just under WheelRadius, so the lugs sit against the
@@ -274,12 +274,12 @@ namespace MountainBikes
                 }
                 // 18 spokes at 20° close the circle. Even and odd spokes alternate sides (±0.012)
                 // and lean ±2.5° the opposite way, to lace both flanges.
-                for (int i2 = 0; i2 < 18; i2++)
+                for (int spoke = 0; spoke < 18; spoke++)
                 {
                     var ring = new GameObject("spoke").transform;
                     ring.SetParent(spin, false);
-                    ring.localRotation = Quaternion.Euler(i2 * 20f, 0f, 0f);
-                    float tilt = i2 % 2 == 0 ? 1f : -1f;
+                    ring.localRotation = Quaternion.Euler(spoke * 20f, 0f, 0f);
+                    float tilt = spoke % 2 == 0 ? 1f : -1f;
                     var wire = VehicleKit.Shape(ring, PrimitiveType.Cube, "spoke_wire", new Vector3(tilt * 0.012f, 0.152f, 0f), new Vector3(0.0045f, 0.26f, 0.0045f), silver);
                     wire.localRotation = Quaternion.Euler(0f, 0f, tilt * -2.5f);
                 }
@@ -289,27 +289,27 @@ namespace MountainBikes
             }
 
             // The rider's seat point is under lean, so it leans with the frame but does not steer.
-            Seat(lean, "seat", SeatPoint);
+            Marker(lean, "seat", SeatPoint);
 
             // a tube between two points on the lean frame.
-            Transform Cs(string n, Vector3 a, Vector3 b, float r0, float r1, Material m, bool joints = true)
+            Transform FrameTube(string n, Vector3 a, Vector3 b, float r0, float r1, Material m, bool joints = true)
             {
                 return VehicleKit.Tube(lean, n, a, b, r0, r1, m, joints);
             }
 
             // a single solid on the lean frame.
-            Transform Cc(PrimitiveType type, string n, Vector3 at, Vector3 size, Material m, Vector3 euler = default(Vector3))
+            Transform FrameShape(PrimitiveType type, string n, Vector3 at, Vector3 size, Material m, Vector3 euler = default(Vector3))
             {
                 return VehicleKit.Shape(lean, type, n, at, size, m, euler);
             }
 
             // same, for the cockpit: given in lean-frame coordinates, placed relative to the pivot.
-            Transform Cd(string n, Vector3 a, Vector3 b, float r0, float r1, Material m, bool joints = true)
+            Transform BarTube(string n, Vector3 a, Vector3 b, float r0, float r1, Material m, bool joints = true)
             {
                 return VehicleKit.Tube(bars, n, a - pivot, b - pivot, r0, r1, m, joints);
             }
 
-            Transform Ce(PrimitiveType type, string n, Vector3 at, Vector3 size, Material m, Vector3 euler = default(Vector3))
+            Transform BarShape(PrimitiveType type, string n, Vector3 at, Vector3 size, Material m, Vector3 euler = default(Vector3))
             {
                 return VehicleKit.Shape(bars, type, n, at - pivot, size, m, euler);
             }

@@ -135,7 +135,7 @@ namespace MountainBikes
             {
                 Id = "dh_bike",
                 Wheels = Model.Wheels, Front = 1,
-                WheelRadius = 0.36f, Travel = 0.2f,
+                WheelRadius = Model.WheelRadius, Travel = 0.2f,
                 Mass = 120f,
                 Cruise = () => Cruise.Value, Top = () => TopSpeed.Value,
                 Reverse = () => Reverse.Value,

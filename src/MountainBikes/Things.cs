@@ -123,11 +123,10 @@ namespace MountainBikes
         /// with its boxes, model, piece, icon and vehicle behaviour.</summary>
         private static GameObject Build(ZNetScene scene, GameObject raft)
         {
-            int solid;
             // solid comes back as the base's own layer, which the hull keeps below.
-            var holder = VehicleKit.CloneBase(scene, _holder.transform, Prefab, out solid);
-            if (holder == null) return null;
-            var root = holder.transform;
+            var bike = VehicleKit.CloneBase(scene, _holder.transform, Prefab, out int solid);
+            if (bike == null) return null;
+            var root = bike.transform;
 
             // The solid hull on the base's layer; the use and paint boxes on the
             // non-solid piece layer where there is one.
@@ -155,9 +154,9 @@ namespace MountainBikes
             // Searches inactive children too, so a seat made by a model that is hidden still
             // counts.
             if (!root.GetComponentsInChildren<Transform>(true).Any(x => x.name == "seat"))
-                Model.Seat(root, "seat", Model.SeatPoint);
+                Model.Marker(root, "seat", Model.SeatPoint);
 
-            var p = holder.GetComponent<Piece>();
+            var p = bike.GetComponent<Piece>();
             p.m_name = "$mountainbikes_bike";
             p.m_description = "$mountainbikes_bike_desc";
             p.m_usage = Piece.UsageTagFlags.WorkbenchItem;
@@ -168,14 +167,14 @@ namespace MountainBikes
                 && !Costs.Apply(p, Plugin.DefaultCost, Plugin.Log))
                 p.m_resources = raft.GetComponent<Piece>().m_resources;
 
-            var icon = Icon.Make(holder, new Vector3(1f, 0.25f, 0.8f));
+            var icon = Icon.Make(bike, new Vector3(1f, 0.25f, 0.8f));
             // If Make gives no icon, the piece keeps whatever icon the cloned base had.
             if (icon != null) p.m_icon = icon;
 
             // The vehicle behaviour reads GroundVehicle.Spec, so it goes on last, once
             // the model's points are where they will be.
-            holder.AddComponent<GroundVehicle>();
-            return holder;
+            bike.AddComponent<GroundVehicle>();
+            return bike;
         }
     }
 }
